@@ -1,0 +1,49 @@
+using System.ComponentModel;
+using ValroLia.CustomRenderers;
+using ValroLia.Droid.Renderers;
+using Android.Content;
+using Com.Applovin.Mediation.Ads;
+using Xamarin.Forms.Platform.Android;
+using AdView = Com.Applovin.Mediation.Ads.MaxAdView;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ALBannerView),typeof(ALBannerViewRenderer))]
+namespace ValroLia.Droid.Renderers
+{
+    public class ALBannerViewRenderer:ViewRenderer<ALBannerView,AdView>
+    {
+        Context context;
+        public ALBannerViewRenderer(Context _context) : base(_context)
+        {
+            context = _context;
+        }
+        public static void Init()
+        {
+        }
+        protected override void OnElementChanged(ElementChangedEventArgs<ALBannerView> e)
+        {
+            base.OnElementChanged(e);
+            // Only the first attachment builds the ad view; a reused renderer keeps its existing
+            // banner.
+            if(this.Element is ALBannerView elm && e.OldElement == null)
+            {
+                AdView adView = new AdView(elm.AdUnitId, context);
+
+                // The height of 50 is raw pixels, not density-independent units, while the width
+                // fills the parent.
+                adView.LayoutParameters = new Android.Views.ViewGroup.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, 50);
+                adView.LoadAd();
+                SetNativeControl(adView);
+
+            }
+        }
+
+        /// <summary>
+        /// Overriding without calling base ignores every property change, so AdUnitId is read only
+        /// once at creation.
+        /// </summary>
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+           
+        }
+    }
+}

@@ -1,0 +1,50 @@
+#pragma warning disable 1591
+
+namespace ValroLia.Droid {
+	
+	
+	/// <summary>Helper class that allows access to Android resources</summary>
+	public partial class Resource {
+		public partial class Styleable {
+			
+			/// <summary>Private constructor, to disallow instantiation</summary>
+			private Styleable() {
+			}
+		}
+		public partial class Xml {
+			
+			// aapt resource value: 0x7F130000
+			public const int image_share_filepaths = 2131951616;
+			
+			// aapt resource value: 0x7F130001
+			public const int network_security_config = 2131951617;
+			
+			// aapt resource value: 0x7F130002
+			public const int standalone_badge = 2131951618;
+			
+			// aapt resource value: 0x7F130003
+			public const int standalone_badge_gravity_bottom_end = 2131951619;
+			
+			// aapt resource value: 0x7F130004
+			public const int standalone_badge_gravity_bottom_start = 2131951620;
+			
+			// aapt resource value: 0x7F130005
+			public const int standalone_badge_gravity_top_start = 2131951621;
+			
+			// aapt resource value: 0x7F130006
+			public const int standalone_badge_offset = 2131951622;
+			
+			// aapt resource value: 0x7F130007
+			public const int xamarin_essentials_fileprovider_file_paths = 2131951623;
+			
+			static Xml() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			/// <summary>Private constructor, to disallow instantiation</summary>
+			private Xml() {
+			}
+		}
+	}
+}
+#pragma warning restore 1591
