@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using System.Net.Http;
 using Newtonsoft.Json;
 using MediaManager;
-using Plugin.FirebasePushNotification;
 
 namespace ValroLia.Views
 {

@@ -1,6 +1,5 @@
 using ValroLia.Models;
 using ValroLia.Services;
-using Amharic_Msqoftawoch.Services;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
