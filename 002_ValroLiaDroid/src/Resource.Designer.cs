@@ -5,6 +5,35 @@ namespace ValroLia.Droid {
 	
 	/// <summary>Helper class that allows access to Android resources</summary>
 	public partial class Resource {
+		public partial class Id {
+			
+			// aapt resource value: 0x7F090000
+			public const int animationView = 2131296256;
+			
+			// aapt resource value: 0x7F090001
+			public const int appNameTv = 2131296257;
+			
+			static Id() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			/// <summary>Private constructor, to disallow instantiation</summary>
+			private Id() {
+			}
+		}
+		public partial class Layout {
+			
+			// aapt resource value: 0x7F0C0000
+			public const int activity_splash = 2131492864;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			/// <summary>Private constructor, to disallow instantiation</summary>
+			private Layout() {
+			}
+		}
 		public partial class Styleable {
 			
 			/// <summary>Private constructor, to disallow instantiation</summary>

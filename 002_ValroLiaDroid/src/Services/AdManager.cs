@@ -3,6 +3,8 @@ using ValroLia.Services;
 using Com.Applovin.Mediation.Ads;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(ValroLia.Droid.Services.AdManager))]
+
 namespace ValroLia.Droid.Services
 {
     public class AdManager : IAdManager
