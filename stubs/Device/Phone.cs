@@ -140,11 +140,9 @@ namespace PhoneDevice
                 looper.Send(_ => Draw(lines, webViews), null);
             foreach (var (line, view) in webViews)
             {
-                string media = view.EvaluateJavascript("var v = document.querySelector('video'); v ? [v.currentTime, v.duration, !v.paused] : null").Result;
-                var values = media == "null" ? null : media.Trim('[', ']').Split(',');
-                if (values != null)
-                    lines[line] += string.Format(CultureInfo.InvariantCulture, " (media {0:0.#} / {1:0.#} s, {2})",
-                        double.Parse(values[0], CultureInfo.InvariantCulture), double.Parse(values[1], CultureInfo.InvariantCulture), values[2] == "true" ? "playing" : "paused");
+                string media = view.EvaluateJavascript("var v = document.querySelector('video'); v ? v.currentTime.toFixed(1) + ' / ' + v.duration.toFixed(1) + ' s, ' + (v.paused ? 'paused' : 'playing') : null").Result;
+                if (media != "null")
+                    lines[line] += " (media " + media.Trim('"') + ")";
             }
             while (Log.Logcat.TryDequeue(out var entry))
                 lines.Add("! " + entry);
