@@ -169,10 +169,10 @@ namespace ValroLia.Views
                 if (newscybus != null && newscybus.Count > 0)
                 {
                     // These ads were placed by index into the old list. They are taken out so new
-                    // positions can be chosen over the grown list. Remove does nothing when an ad
-                    // was never added.
-                    this.ListAllSibkets.Children.Remove(adview);
-                    this.ListAllSibkets.Children.Remove(adview2);
+                    // positions can be chosen over the grown list. An ad that was never placed is
+                    // null and is skipped, as Remove throws on null.
+                    if (adview != null) this.ListAllSibkets.Children.Remove(adview);
+                    if (adview2 != null) this.ListAllSibkets.Children.Remove(adview2);
                     foreach (Sibket s in newscybus)
                     {
                         // The ItemsSource is this same collection, so each Add makes the layout
