@@ -92,6 +92,7 @@ namespace Android.Util
 
         public static int Info(string tag, string msg)
         {
+            Console.Error.WriteLine("I/" + tag + ": " + msg);
             Logcat.Enqueue(tag + ": " + msg);
             return 0;
         }

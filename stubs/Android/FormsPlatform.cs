@@ -238,6 +238,8 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Alerts waiting for an answer, the newest last.</summary>
         public static readonly List<AlertArguments> Alerts = new List<AlertArguments>();
 
+        static Platform() => MessagingCenter.Subscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName, (page, alert) => Alerts.Add(alert));
+
         public static IVisualElementRenderer GetRenderer(VisualElement element) => renderers.GetValueOrDefault(element);
 
         internal static void Show(Context activity, Application application)
@@ -249,7 +251,6 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var renderer in renderers.Values.ToList())
                 renderer.Dispose();
             renderers.Clear();
-            MessagingCenter.Subscribe<Page, AlertArguments>(activity, Page.AlertSignalName, (page, alert) => Alerts.Add(alert));
             application.MainPage.IsPlatformEnabled = true;
             Looper.MainLooper.Idle += Update;
             application.SendStart();
@@ -328,6 +329,7 @@ namespace Xamarin.Forms.Platform.Android
                 if (!checkedElements.TryGetValue(visual, out _))
                 {
                     checkedElements.Add(visual, null);
+                    visual.IsPlatformEnabled = true;
                     var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, context);
                     if (renderer != null)
                     {
