@@ -206,7 +206,7 @@ namespace Xamarin.Forms.Platform.Android
                 Control.LoadUrl(source.Url);
         }
 
-        void OnEvalRequested(object sender, EvalRequested e) => Control.EvaluateJavascript(e.Script);
+        void OnEvalRequested(object sender, EvalRequested e) => _ = Control.EvaluateJavascript(e.Script);
 
         protected override void Dispose(bool disposing)
         {
@@ -288,15 +288,6 @@ namespace Xamarin.Forms.Platform.Android
             }
             else
                 yield return Application.MainPage;
-            foreach (var popup in PopupPages())
-                yield return popup;
-        }
-
-        /// <summary>Popups that a plug-in shows over the app, found by the stack it keeps.</summary>
-        static IEnumerable<Page> PopupPages()
-        {
-            var stack = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Rg.Plugins.Popup.Services.PopupNavigation")).FirstOrDefault(t => t != null);
-            return stack?.GetProperty("PopupStack")?.GetValue(null) as IEnumerable<Page> ?? Enumerable.Empty<Page>();
         }
 
         static void Update()

@@ -19,16 +19,16 @@ using Platform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace PhoneDevice
 {
-    public sealed class Phone : IDisposable, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    public sealed class Phone : IDisposable
     {
-        static int requests; // HTTP requests in flight
         readonly Looper looper = new Looper();
         readonly List<Element> items = new List<Element>();
-        readonly IDisposable listeners;
+
+        /// <summary>One listener for the process, there before the app's first request.</summary>
+        static Phone() => DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
 
         public Phone()
         {
-            listeners = DiagnosticListener.AllListeners.Subscribe(this);
             Log.Logcat.Clear();
             Connectivity.Switch(NetworkAccess.Internet);
         }
@@ -126,13 +126,13 @@ namespace PhoneDevice
             while (!Ended && DateTime.UtcNow - quiet < TimeSpan.FromMilliseconds(500) && DateTime.UtcNow - start < TimeSpan.FromSeconds(30))
             {
                 Thread.Sleep(20);
-                if (looper.Pending > 0 || requests > 0)
+                if (looper.Pending > 0 || HttpRequests.InFlight > 0)
                     quiet = DateTime.UtcNow;
             }
             return Screen();
         }
 
-        public string Screen()
+        string Screen()
         {
             var lines = new List<string>();
             var webViews = new List<(int Line, Android.Webkit.WebView View)>();
@@ -236,7 +236,7 @@ namespace PhoneDevice
             lines.Add("[" + items.Count + "] " + text);
         }
 
-        static IEnumerable<Element> Descendants(Element element) =>
+        public static IEnumerable<Element> Descendants(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
         /// <summary>A button of an alert, as the screen numbers it.</summary>
@@ -257,9 +257,16 @@ namespace PhoneDevice
             if (!Ended)
                 looper.Send(_ => { PopupNavigation.PopAllAsync(false); Activity.Running.Clear(); }, null);
             looper.Quit();
-            listeners.Dispose();
             Android.Webkit.WebView.Shutdown();
         }
+    }
+
+    /// <summary>Counts the app's HTTP requests in flight, as HttpClient reports them.</summary>
+    sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static int inFlight;
+
+        public static int InFlight => inFlight;
 
         void IObserver<DiagnosticListener>.OnNext(DiagnosticListener listener)
         {
@@ -270,9 +277,9 @@ namespace PhoneDevice
         void IObserver<KeyValuePair<string, object>>.OnNext(KeyValuePair<string, object> e)
         {
             if (e.Key == "System.Net.Http.HttpRequestOut.Start")
-                Interlocked.Increment(ref requests);
+                Interlocked.Increment(ref inFlight);
             else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-                Interlocked.Decrement(ref requests);
+                Interlocked.Decrement(ref inFlight);
         }
 
         void IObserver<DiagnosticListener>.OnCompleted() { }

@@ -2,7 +2,6 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using PhoneDevice;
 using ValroLia;
-using Xamarin.Forms;
 using Xunit;
 
 /// <summary>
@@ -40,9 +39,6 @@ public sealed class AppSession : IAsyncDisposable
         Assert.True(match.Success, "no item '" + text + "' on the screen:\n" + Screen);
         return match.Groups[1].Value;
     }
-
-    public static IEnumerable<Element> Descendants(Element element) =>
-        ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
     public async ValueTask DisposeAsync()
     {

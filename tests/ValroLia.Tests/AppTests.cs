@@ -7,6 +7,7 @@ using ValroLia.CustomRenderers;
 using ValroLia.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using PhoneDevice;
 using Xunit;
 
 // Through the device stand-in, as a user starts and uses the app (sample db: lessons 1-25 are
@@ -22,7 +23,7 @@ public class AppTests
         for (int i = 1; i <= 10; i++)
             Assert.Contains("] ስብከት " + i + " | በ መምህር ዮናስ ተሾመ", app.Screen);
         Assert.DoesNotContain("ስብከት 11 |", app.Screen);
-        var banners = AppSession.Descendants(Platform.CurrentPage).OfType<ALBannerView>().ToList();
+        var banners = Phone.Descendants(Platform.CurrentPage).OfType<ALBannerView>().ToList();
         Assert.Equal(2, banners.Count);
         Assert.All(banners, b => Assert.True(((MaxAdView)Platform.GetRenderer(b).View).Loaded));
         Assert.True(DependencyService.Get<IAdManager>().IsInterAdLoaded());

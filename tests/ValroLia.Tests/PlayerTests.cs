@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using ValroLia.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using PhoneDevice;
 using Xunit;
 
 // The players stream from the lessons API stand-in into the WebView, here headless Chromium.
@@ -48,7 +49,7 @@ public class PlayerTests
 
         // Leaving the page pauses the media before its web view closes.
         var page = (AudioPlayerPage)Platform.CurrentPage;
-        var web = (Android.Webkit.WebView)Platform.GetRenderer(AppSession.Descendants(page).OfType<Xamarin.Forms.WebView>().Single()).View;
+        var web = (Android.Webkit.WebView)Platform.GetRenderer(Phone.Descendants(page).OfType<Xamarin.Forms.WebView>().Single()).View;
         string paused = null;
         page.Disappearing += (s, e) => paused = Task.Run(() => web.EvaluateJavascript("document.querySelector('video').paused")).Result;
         Assert.StartsWith("== ChooseVideoAudio ==", app.Tap("backarrow.png"));
