@@ -297,6 +297,7 @@ namespace Xamarin.Forms.Platform.Android
             var top = CurrentPage;
             if (top != shown)
             {
+                // The page that leaves hears it before its renderers go, as on Android.
                 shown?.SendDisappearing();
                 shown = top;
                 top.IsPlatformEnabled = true;
@@ -309,6 +310,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 renderers[element].Dispose();
                 renderers.Remove(element);
+                checkedElements.Remove(element);
             }
         }
 
