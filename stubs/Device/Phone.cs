@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Reflection;
 using Android.App;
 using Android.OS;
-using Android.Util;
 using Android.Widget;
 using Com.Airbnb.Lottie;
 using Com.Applovin.Mediation.Ads;
@@ -47,8 +46,8 @@ namespace PhoneDevice
         public string Do(string command)
         {
             var words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 2 && words[0] == "wait")
-                Thread.Sleep(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
+            if (words.Length == 2 && words[0] == "wait" && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds))
+                Thread.Sleep(TimeSpan.FromSeconds(seconds));
             else if (words.Length == 0 || !Known(words))
                 return "? " + command + Environment.NewLine;
             else
