@@ -37,14 +37,19 @@ public class WebView : Android.Views.View
     async Task Go(Task prev, string url)
     {
         try { if (prev != null) await prev; } catch { } // a failed step must not block later ones
-        if (ws?.State == WebSocketState.Open) { await Send("Page.navigate", new JsonObject { ["url"] = url }); return; }
-        var req = new HttpRequestMessage(HttpMethod.Put, $"{Browser()}/json/new?{Uri.EscapeDataString(url)}");
-        var tab = JsonDocument.Parse(await (await http.SendAsync(req)).Content.ReadAsStringAsync()).RootElement;
-        id = tab.GetProperty("id").GetString();
-        var socket = new ClientWebSocket();
-        await socket.ConnectAsync(new Uri(tab.GetProperty("webSocketDebuggerUrl").GetString()), default);
-        ws = socket;
-        _ = Task.Run(() => Receive(socket));
+        if (ws?.State != WebSocketState.Open)
+        {
+            var req = new HttpRequestMessage(HttpMethod.Put, $"{Browser()}/json/new?about:blank");
+            var tab = JsonDocument.Parse(await (await http.SendAsync(req)).Content.ReadAsStringAsync()).RootElement;
+            id = tab.GetProperty("id").GetString();
+            var socket = new ClientWebSocket();
+            await socket.ConnectAsync(new Uri(tab.GetProperty("webSocketDebuggerUrl").GetString()), default);
+            ws = socket;
+            _ = Task.Run(() => Receive(socket));
+        }
+        await Send("Page.navigate", new JsonObject { ["url"] = url }); // answered once the new document commits
+        for (int i = 0; i < 100 && await EvaluateNow("document.readyState") != "\"complete\""; i++) // the page's load, up to 10 s
+            await Task.Delay(100);
     }
 
     public async Task<string> EvaluateJavascript(string script)
@@ -52,11 +57,16 @@ public class WebView : Android.Views.View
         try
         {
             try { await ready; } catch { }
-            var r = await Send("Runtime.evaluate", new JsonObject { ["expression"] = script, ["returnByValue"] = true, ["awaitPromise"] = false });
-            // no "value" for undefined, NaN, Infinity, functions: JSON.stringify gives null/nothing too
-            return r.TryGetProperty("exceptionDetails", out _) || !r.GetProperty("result").TryGetProperty("value", out var v) ? "null" : v.GetRawText();
+            return await EvaluateNow(script);
         }
         catch { return "null"; } // no tab, navigation in progress, browser gone
+    }
+
+    async Task<string> EvaluateNow(string script)
+    {
+        var r = await Send("Runtime.evaluate", new JsonObject { ["expression"] = script, ["returnByValue"] = true, ["awaitPromise"] = false });
+        // no "value" for undefined, NaN, Infinity, functions: JSON.stringify gives null/nothing too
+        return r.TryGetProperty("exceptionDetails", out _) || !r.GetProperty("result").TryGetProperty("value", out var v) ? "null" : v.GetRawText();
     }
 
     public void Destroy()
