@@ -24,7 +24,12 @@ namespace PhoneDevice
         readonly List<Element> items = new List<Element>();
 
         /// <summary>One listener for the process, there before the app's first request.</summary>
-        static Phone() => DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
+        static Phone()
+        {
+            DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
+            // Settling and the browser's start block pool threads; replies must not wait for the pool to grow.
+            ThreadPool.SetMinThreads(32, 32);
+        }
 
         public Phone()
         {
@@ -117,16 +122,21 @@ namespace PhoneDevice
             }
         }
 
-        /// <summary>Runs the app until it is quiet: no message waiting, no HTTP request in flight, for half a second.</summary>
+        /// <summary>
+        /// Runs the app until it is quiet: no message waiting for half a second, and no HTTP request in
+        /// flight for a second (HttpClient reports a reply before it has read the body and handed it on).
+        /// </summary>
         string Settle()
         {
             var start = DateTime.UtcNow;
-            var quiet = start;
-            while (!Ended && DateTime.UtcNow - quiet < TimeSpan.FromMilliseconds(500) && DateTime.UtcNow - start < TimeSpan.FromSeconds(30))
+            DateTime quiet = start, httpQuiet = start.AddSeconds(-1);
+            while (!Ended && (DateTime.UtcNow - quiet < TimeSpan.FromMilliseconds(500) || DateTime.UtcNow - httpQuiet < TimeSpan.FromSeconds(1)) && DateTime.UtcNow - start < TimeSpan.FromSeconds(30))
             {
                 Thread.Sleep(20);
-                if (looper.Pending > 0 || HttpRequests.InFlight > 0)
+                if (looper.Pending > 0)
                     quiet = DateTime.UtcNow;
+                if (HttpRequests.InFlight > 0)
+                    quiet = httpQuiet = DateTime.UtcNow;
             }
             return Screen();
         }
