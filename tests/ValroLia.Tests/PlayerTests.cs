@@ -37,13 +37,13 @@ public class PlayerTests
 
         Assert.False(Media(app.Tap("mediapause.png")).Playing);
         Assert.Contains("] mediaplay.png", app.Screen);
+        // Paused, the page polls no time, so no reading taken before a seek lands after it.
+        InRange(20, 20.5, Media(app.Do("slide " + app.Number("slider") + " 20")).Time);
+        InRange(30, 30.5, Media(app.Tap("mediafastforward.png")).Time);
+        InRange(20, 20.5, Media(app.Tap("mediafastbackward.png")).Time);
+        InRange(0, 0, Media(app.Tap("mediabacktostart.png")).Time);
         Assert.True(Media(app.Tap("mediaplay.png")).Playing);
         Assert.Contains("] mediapause.png", app.Screen);
-
-        InRange(20, 23, Media(app.Do("slide " + app.Number("slider") + " 20")).Time);
-        InRange(30, 34, Media(app.Tap("mediafastforward.png")).Time);
-        InRange(20, 25, Media(app.Tap("mediafastbackward.png")).Time);
-        InRange(0, 2, Media(app.Tap("mediabacktostart.png")).Time);
         InRange(3, 6, Media(app.Do("wait 3")).Time);
         InRange(0, 2, Media(app.Tap("mediafastbackward.png")).Time);
 
