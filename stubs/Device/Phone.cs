@@ -136,7 +136,7 @@ namespace PhoneDevice
                 if (looper.Pending > 0)
                     quiet = DateTime.UtcNow;
                 if (HttpRequests.InFlight > 0)
-                    quiet = httpQuiet = DateTime.UtcNow;
+                    httpQuiet = DateTime.UtcNow;
             }
             return Screen();
         }
