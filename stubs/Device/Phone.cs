@@ -182,7 +182,8 @@ namespace PhoneDevice
                 lines.Add("== Alert ==");
                 lines.Add(alert.Title);
                 lines.Add(alert.Message);
-                Add(lines, new AlertItem(alert, true), alert.Accept);
+                if (alert.Accept != null)
+                    Add(lines, new AlertItem(alert, true), alert.Accept);
                 if (alert.Cancel != null)
                     Add(lines, new AlertItem(alert, false), alert.Cancel);
             }

@@ -106,6 +106,9 @@ public class HomeAndRulesTests
         var screen = await ReadScreen(device.StandardOutput);
         Assert.StartsWith("== Alert ==", screen);
         Assert.DoesNotContain("ሌላ ጊዜ", screen);
+        // DisplayAlert with a cancel button alone: one button, as on a phone.
+        Assert.Contains("\n[1] እሺ\n", screen);
+        Assert.DoesNotContain("[2]", screen);
         device.StandardInput.WriteLine("1");
         Assert.True(device.WaitForExit(30000));
         Assert.NotEqual(0, device.ExitCode);
