@@ -2,8 +2,12 @@
 // command a line (a number taps that item; back, scroll, slide N VALUE, wait SECONDS, net off|on, quit).
 using PhoneDevice;
 
+// As on Android, what the app writes to standard output goes to the log (standard error);
+// the screens keep standard output.
+var screen = Console.Out;
+Console.SetOut(Console.Error);
 using var phone = new Phone();
-Console.WriteLine(phone.Launch());
+screen.WriteLine(phone.Launch());
 string line;
 while (!phone.Ended && (line = Console.ReadLine()) != null && line.Trim() != "quit")
-    Console.WriteLine(phone.Do(line.Trim()));
+    screen.WriteLine(phone.Do(line.Trim()));
