@@ -126,6 +126,12 @@ namespace Xamarin.Forms.Platform.Android
         void SetElement(VisualElement element);
     }
 
+    public static class ContextExtensions
+    {
+        /// <summary>Density-independent units in the screen's pixels, at the device's scale.</summary>
+        public static float ToPixels(this Context self, double dp) => (float)(dp * Device.Info.ScalingFactor);
+    }
+
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
         public ElementChangedEventArgs(TElement oldElement, TElement newElement)

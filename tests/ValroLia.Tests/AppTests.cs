@@ -26,6 +26,8 @@ public class AppTests
         var banners = Phone.Descendants(Platform.CurrentPage).OfType<ALBannerView>().ToList();
         Assert.Equal(2, banners.Count);
         Assert.All(banners, b => Assert.True(((MaxAdView)Platform.GetRenderer(b).View).Loaded));
+        // 50 units high: 100 pixels on the device's 2x screen.
+        Assert.All(banners, b => Assert.Equal(100, Platform.GetRenderer(b).View.LayoutParameters.Height));
         Assert.True(DependencyService.Get<IAdManager>().IsInterAdLoaded());
     }
 

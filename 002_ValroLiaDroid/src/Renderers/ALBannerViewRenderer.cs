@@ -28,9 +28,9 @@ namespace ValroLia.Droid.Renderers
             {
                 AdView adView = new AdView(elm.AdUnitId, context);
 
-                // The height of 50 is raw pixels, not density-independent units, while the width
-                // fills the parent.
-                adView.LayoutParameters = new Android.Views.ViewGroup.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, 50);
+                // The height is 50 density-independent units in the screen's pixels, while the
+                // width fills the parent.
+                adView.LayoutParameters = new Android.Views.ViewGroup.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, (int)context.ToPixels(50));
                 adView.LoadAd();
                 SetNativeControl(adView);
 
