@@ -97,6 +97,8 @@ public class HomeAndRulesTests
             Assert.Contains("! Browser: https://play.google.com/store/apps/details?id=com.example.sermons", optional.Screen);
             Assert.StartsWith("== HomePage ==", optional.Screen);
         }
+        await using (var threeParts = await AppSession.LaunchAsync(Versions("1.0.1", "1.0")))
+            Assert.Contains("] ሌላ ጊዜ", threeParts.Screen);
 
         // The forced update ends the process, so the device runs as a child process here.
         await using var server = await LessonsServer.StartAsync(Versions("1.6", "1.5"));
@@ -147,7 +149,14 @@ public class HomeAndRulesTests
         Assert.Equal(11, List(app.Screen).Count);
         Assert.InRange(Assert.Single(AdIndexes(app.Screen)), 1, 9);
 
-        app.Do("scroll");
+        // The finger reaches the bottom, moves up a little and back while page 2 is on its way.
+        var scroll = Phone.Descendants(Platform.CurrentPage).OfType<ScrollView>().First(s => s.Orientation != ScrollOrientation.Horizontal);
+        Android.OS.Looper.MainLooper.Send(_ =>
+        {
+            foreach (int up in new[] { 0, 10, 0 })
+                ((IScrollViewController)scroll).SetScrolledPosition(0, scroll.ContentSize.Height - scroll.Height - up);
+        }, null);
+        app.Do("wait 0");
         Assert.Equal(22, List(app.Screen).Count);
         Assert.Contains("ስብከት 20 |", app.Screen);
         var ads = AdIndexes(app.Screen);

@@ -47,13 +47,32 @@ public class PlayerTests
         InRange(3, 6, Media(app.Do("wait 3")).Time);
         InRange(0, 2, Media(app.Tap("mediafastbackward.png")).Time);
 
+        // A phone that writes decimals with a comma reads and sets the same times.
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var now = Media(app.Do("wait 2")).Time;
+            Assert.Matches(@"\n00:0\d\n", app.Screen);
+            InRange(now + 9.5, now + 12, Media(app.Tap("mediafastforward.png")).Time);
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = null;
+        }
+
         // Leaving the page pauses the media before its web view closes.
         var page = (AudioPlayerPage)Platform.CurrentPage;
-        var web = (Android.Webkit.WebView)Platform.GetRenderer(Phone.Descendants(page).OfType<Xamarin.Forms.WebView>().Single()).View;
+        var player = Phone.Descendants(page).OfType<Xamarin.Forms.WebView>().Single();
+        var web = (Android.Webkit.WebView)Platform.GetRenderer(player).View;
         string paused = null;
         page.Disappearing += (s, e) => paused = Task.Run(() => web.EvaluateJavascript("document.querySelector('video').paused")).Result;
         Assert.StartsWith("== ChooseVideoAudio ==", app.Tap("backarrow.png"));
         Assert.Equal("true", paused);
+        // The page left polls its web view no more.
+        int polls = 0;
+        ((IWebViewController)player).EvaluateJavaScriptRequested += script => { polls++; return Task.FromResult<string>(null); };
+        app.Do("wait 3");
+        Assert.Equal(0, polls);
     }
 
     [Fact]

@@ -7,6 +7,7 @@ using System.Timers;
 using Xamarin.Essentials;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
+using System.Globalization;
 
 namespace ValroLia.Views
 {
@@ -21,10 +22,9 @@ namespace ValroLia.Views
         Sibket selectedSibket;
         ApiServices apiServices = new ApiServices();
         /// <summary>
-        /// Static, so a page constructed later replaces the timer held here, but the earlier timer
-        /// keeps firing into its own page instance.
+        /// Each page polls with its own timer, which runs only while the page is shown.
         /// </summary>
-        static System.Timers.Timer aTimer;
+        System.Timers.Timer aTimer;
         bool totalDurationSet;
         
 
@@ -49,11 +49,20 @@ namespace ValroLia.Views
             setTotalPlayerTime();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            DeviceDisplay.KeepScreenOn = true;
+            aTimer.Start();
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            DeviceDisplay.KeepScreenOn = false;
+            aTimer.Stop();
             // Pauses every video element, not only the first, so audio stops when the page is
-            // left. The timer itself keeps running.
+            // left.
             var playerCommand = @"
                 var videos = document.querySelectorAll('video');  
                 [].forEach.call(videos, function(video) { video.pause(); });
@@ -80,7 +89,7 @@ namespace ValroLia.Views
                 {
                     // On a parse failure the duration stays 0 and is still marked as set, so no
                     // retry follows. The slider Maximum then becomes 0.
-                    totalDuration = float.Parse(currentTimeStr);
+                    totalDuration = float.Parse(currentTimeStr, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -89,9 +98,9 @@ namespace ValroLia.Views
 
 
                 var formatTime = @"hh\:mm\:ss";
-                // Exactly one hour still uses mm:ss, so 3600 s shows as "00:00" because TimeSpan
-                // minutes wrap at 60. 3601 s shows "01:00:01".
-                if (totalDuration <= 3600)
+                // From one hour on, hh:mm:ss, as TimeSpan minutes wrap at 60: 3600 s shows
+                // "01:00:00".
+                if (totalDuration < 3600)
                 {
                     formatTime = @"mm\:ss";
                 }
@@ -136,7 +145,7 @@ namespace ValroLia.Views
 
                     try
                     {
-                        currentTime = float.Parse(currentTimeStr);
+                        currentTime = float.Parse(currentTimeStr, CultureInfo.InvariantCulture);
                     }
                     catch
                     {
@@ -147,7 +156,7 @@ namespace ValroLia.Views
                     if (currentTime > 0)
                     {
                         var formatTime = @"hh\:mm\:ss";
-                        if (currentTime <= 3600)
+                        if (currentTime < 3600)
                         {
                             formatTime = @"mm\:ss";
                         }
@@ -227,7 +236,7 @@ namespace ValroLia.Views
 
             try
             {
-                currentTime = float.Parse(currentTimeStr);
+                currentTime = float.Parse(currentTimeStr, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -240,7 +249,7 @@ namespace ValroLia.Views
                 double setTime = currentTime + 10;
                 var forwardCommand = @"
                 var video = document.querySelector('video');  
-                video.currentTime = " + setTime.ToString() + "; ";
+                video.currentTime = " + setTime.ToString(CultureInfo.InvariantCulture) + "; ";
                 playerWebView.Eval(forwardCommand);
             }
 
@@ -257,7 +266,7 @@ namespace ValroLia.Views
 
             try
             {
-                currentTime = float.Parse(currentTimeStr);
+                currentTime = float.Parse(currentTimeStr, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -279,7 +288,7 @@ namespace ValroLia.Views
             {
                 var rewindCommand = @"
                 var video = document.querySelector('video');  
-                video.currentTime = " + setTime.ToString() + "; ";
+                video.currentTime = " + setTime.ToString(CultureInfo.InvariantCulture) + "; ";
                 playerWebView.Eval(rewindCommand);
             }
 
@@ -309,7 +318,7 @@ namespace ValroLia.Views
             {
                 var commandSeek = @"
                 var video = document.querySelector('video');  
-                video.currentTime = " + newValue.ToString() + "; ";
+                video.currentTime = " + newValue.ToString(CultureInfo.InvariantCulture) + "; ";
                 playerWebView.Eval(commandSeek);
                 SliderSongPlayDisplay.Value = (double)newValue;
             }

@@ -153,11 +153,10 @@ namespace ValroLia.Views
 
         public async void reloadMore()
         {
-            if (PAGE > 0)
+            // The end indicator shows while a page is on its way, so scroll events that fire
+            // during the request ask for no other page.
+            if (PAGE > 0 && !loadingend.IsVisible)
             {
-                // The page number rises before the await. Scroll events that fire during the
-                // request do not ask for a page again, but each one still moves on to the next
-                // page.
                 PAGE += 1;
                 loadingend.IsVisible = true;
                 loadingend.IsAnimationPlaying = true;

@@ -27,7 +27,9 @@ namespace ValroLia.Views
             base.OnAppearing();
 
 
-            // Replaces the root page on first appearance, so the splash never lingers.
+            // Replaces the root page on first appearance and closes the wait popups, so the splash
+            // never lingers.
+            Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(false);
             Application.Current.MainPage = new AppShell();
 
         }

@@ -55,9 +55,16 @@ namespace ValroLia.Views
         }
         #endregion
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Xamarin.Essentials.DeviceDisplay.KeepScreenOn = true;
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            Xamarin.Essentials.DeviceDisplay.KeepScreenOn = false;
             string js = @"
                 var videos = document.querySelectorAll('video');  
                 [].forEach.call(videos, function(video) { video.pause(); });
