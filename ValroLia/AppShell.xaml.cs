@@ -31,13 +31,13 @@ namespace ValroLia
             // Versions compare part by part, whatever the device's number format, so "1.10" sorts
             // above "1.9" and a three-part version like "1.2.3" reads too.
             Version thisAppversion = Version.Parse(version);
-            var getApps = await apiServices.GetAppVersion(APPID);
-            if (getApps != null)
+            var serverVersion = await apiServices.GetAppVersion(APPID);
+            if (serverVersion != null)
             {
                 // The update is forced only when both the current and the minimum server versions
                 // are above the installed one. Example: installed 1.2, minimum 1.5, current 1.6
                 // forces the update.
-                if (Version.Parse(getApps.currentversion) > thisAppversion && Version.Parse(getApps.mimimumversion) > thisAppversion)
+                if (Version.Parse(serverVersion.currentversion) > thisAppversion && Version.Parse(serverVersion.mimimumversion) > thisAppversion)
                 {
                     await DisplayAlert("አዘምኑ - Update", "ይህ መተግበሪያዎ ስሪት(Version) ጊዜ ያለፈበት ነው። የተሻሻለውን አገልግሎት ለማግኘት እባክዎ ወደ ቅርብ ጊዜ ስሪት አዘምኑ።", "እሺ");
                     await Browser.OpenAsync(AppUrl, BrowserLaunchMode.External);
@@ -45,7 +45,7 @@ namespace ValroLia
                     // on running.
                     System.Diagnostics.Process.GetCurrentProcess().Kill();
                 }
-                else if (Version.Parse(getApps.currentversion) > thisAppversion && Version.Parse(getApps.mimimumversion) <= thisAppversion)
+                else if (Version.Parse(serverVersion.currentversion) > thisAppversion && Version.Parse(serverVersion.mimimumversion) <= thisAppversion)
                 {
                     if (await DisplayAlert("አዘምኑ - Update", "ይህ መተግበሪያዎ ስሪት(Version) ጊዜ ያለፈበት ነው። የተሻሻለውን አገልግሎት ለማግኘት እባክዎ ወደ ቅርብ ጊዜ ስሪት አዘምኑ።", "እሺ", "ሌላ ጊዜ"))
                     {

@@ -74,13 +74,13 @@ namespace ValroLia.Views
         {
             if (!totalDurationSet)
             {
-                var commandCurrentTime = @"
+                var commandDuration = @"
                 var video = document.querySelector('video');  
                 video.duration;
                 ";
-                var currentTimeStr = await playerWebView.EvaluateJavaScriptAsync(commandCurrentTime);
+                var durationStr = await playerWebView.EvaluateJavaScriptAsync(commandDuration);
                 // No duration yet, so totalDurationSet stays false and the timer tick retries.
-                if (currentTimeStr == null || currentTimeStr == "" )
+                if (durationStr == null || durationStr == "" )
                 {
                     return; 
                 }
@@ -89,7 +89,7 @@ namespace ValroLia.Views
                 {
                     // On a parse failure the duration stays 0 and is still marked as set, so no
                     // retry follows. The slider Maximum then becomes 0.
-                    totalDuration = float.Parse(currentTimeStr, CultureInfo.InvariantCulture);
+                    totalDuration = float.Parse(durationStr, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -160,12 +160,12 @@ namespace ValroLia.Views
                         {
                             formatTime = @"mm\:ss";
                         }
-                        TimeSpan totalTimeSpan = TimeSpan.FromSeconds(currentTime);
-                        var totalTimeFormatted = totalTimeSpan.ToString(formatTime);
+                        TimeSpan currentTimeSpan = TimeSpan.FromSeconds(currentTime);
+                        var currentTimeFormatted = currentTimeSpan.ToString(formatTime);
                         // Setting Value raises OnSeek. A normal one-second step stays under its
                         // 2-second threshold, so polling does not seek the player.
                         SliderSongPlayDisplay.Value = (double)currentTime;
-                        CurrentTimePosition.Text = totalTimeFormatted;
+                        CurrentTimePosition.Text = currentTimeFormatted;
                     }
                 }
                 // The duration is fetched only once playback has actually started (paused is

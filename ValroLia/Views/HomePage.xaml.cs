@@ -160,19 +160,19 @@ namespace ValroLia.Views
                 PAGE += 1;
                 loadingend.IsVisible = true;
                 loadingend.IsAnimationPlaying = true;
-                ObservableCollection<Sibket> newscybus = await apiServices.GetAllSibkets(null, "1", false, PAGE, false);
+                ObservableCollection<Sibket> newSibkets = await apiServices.GetAllSibkets(null, "1", false, PAGE, false);
                 int oldsize = sibkets.Count;
                 loadingend.IsVisible = false;
                 loadingend.IsAnimationPlaying = false;
 
-                if (newscybus != null && newscybus.Count > 0)
+                if (newSibkets != null && newSibkets.Count > 0)
                 {
                     // These ads were placed by index into the old list. They are taken out so new
                     // positions can be chosen over the grown list. An ad that was never placed is
                     // null and is skipped, as Remove throws on null.
                     if (adview != null) this.ListAllSibkets.Children.Remove(adview);
                     if (adview2 != null) this.ListAllSibkets.Children.Remove(adview2);
-                    foreach (Sibket s in newscybus)
+                    foreach (Sibket s in newSibkets)
                     {
                         // The ItemsSource is this same collection, so each Add makes the layout
                         // create a new lesson view. Reassigning the collection would rebuild the
@@ -211,8 +211,8 @@ namespace ValroLia.Views
                 if (selected_sibket != null)
                 {
                     // The featured list is passed even when a lesson from the main list is chosen.
-                    ChooseVideoAudio sibjpopup = new ChooseVideoAudio(selected_sibket, featuredsibkets);
-                    await Navigation.PushAsync(sibjpopup);
+                    ChooseVideoAudio chooseVideoAudio = new ChooseVideoAudio(selected_sibket, featuredsibkets);
+                    await Navigation.PushAsync(chooseVideoAudio);
                 }
             }
         }
@@ -228,8 +228,8 @@ namespace ValroLia.Views
             Sibket selected_sibket = (Sibket)send.BindingContext;
             if (selected_sibket != null)
             {
-                ChooseVideoAudio sibjpopup = new ChooseVideoAudio(selected_sibket, featuredsibkets);
-                await Navigation.PushAsync(sibjpopup);
+                ChooseVideoAudio chooseVideoAudio = new ChooseVideoAudio(selected_sibket, featuredsibkets);
+                await Navigation.PushAsync(chooseVideoAudio);
             }
         }
     }

@@ -107,18 +107,18 @@ namespace ValroLia.Views
             {
                 // Takes the Sibket from the first recognizer's CommandParameter, which the
                 // template binds to the item itself.
-                Sibket selectedSibket = (Sibket)((TapGestureRecognizer)container.GestureRecognizers[0]).CommandParameter;
-                if (selectedSibket != null)
+                Sibket sibket = (Sibket)((TapGestureRecognizer)container.GestureRecognizers[0]).CommandParameter;
+                if (sibket != null)
                 {
                     // Stopping the playing video
                     MediaManager.CrossMediaManager.Current.MediaPlayer.Stop();
 
-                    ChooseVideoAudio _playerPage = new ChooseVideoAudio(selectedSibket, featuredsibketlist);
+                    ChooseVideoAudio chooseVideoAudio = new ChooseVideoAudio(sibket, featuredsibketlist);
                     // Removes the page just below this one before pushing, so the ChooseVideoAudio
                     // page that led here is replaced, not stacked. Needs at least two pages on the
                     // stack.
                     Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
-                    await Navigation.PushAsync(_playerPage);
+                    await Navigation.PushAsync(chooseVideoAudio);
                 }
             }
         }
@@ -130,9 +130,9 @@ namespace ValroLia.Views
             Sibket sibket = (sender as Frame).BindingContext as Sibket;
             if (sibket != null)
             {
-                ChooseVideoAudio _playerPage = new ChooseVideoAudio(sibket, featuredsibketlist);
+                ChooseVideoAudio chooseVideoAudio = new ChooseVideoAudio(sibket, featuredsibketlist);
                 Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
-                await Navigation.PushAsync(_playerPage);
+                await Navigation.PushAsync(chooseVideoAudio);
             }
         }
         #endregion
