@@ -33,7 +33,7 @@ namespace ValroLia.Services
             {
                 var httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Token", token);
-               HttpResponseMessage httpResponseMessage = new HttpResponseMessage();
+               HttpResponseMessage httpResponseMessage;
                string tmpFeatured = "";
                if(featured==true){
                    tmpFeatured = "&featured";

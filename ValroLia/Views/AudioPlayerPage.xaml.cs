@@ -84,7 +84,7 @@ namespace ValroLia.Views
                 {
                     return; 
                 }
-                var totalDuration = (float)0;
+                float totalDuration = 0;
                 try
                 {
                     // On a parse failure the duration stays 0 and is still marked as set, so no
@@ -109,7 +109,7 @@ namespace ValroLia.Views
                 TotalDuration.Text = totalTimeFormatted;
                 // Maximum is set before Minimum, so the slider never has Minimum > Maximum while
                 // Maximum is positive.
-                SliderSongPlayDisplay.Maximum = (double)totalDuration;
+                SliderSongPlayDisplay.Maximum = totalDuration;
                 SliderSongPlayDisplay.Minimum = 0;
                 totalDurationSet = true;
             }
@@ -141,7 +141,7 @@ namespace ValroLia.Views
                     video.currentTime;
                     ";
                     var currentTimeStr = await playerWebView.EvaluateJavaScriptAsync(commandCurrentTime);
-                    var currentTime = (float)0;
+                    float currentTime = 0;
 
                     try
                     {
@@ -164,7 +164,7 @@ namespace ValroLia.Views
                         var currentTimeFormatted = currentTimeSpan.ToString(formatTime);
                         // Setting Value raises OnSeek. A normal one-second step stays under its
                         // 2-second threshold, so polling does not seek the player.
-                        SliderSongPlayDisplay.Value = (double)currentTime;
+                        SliderSongPlayDisplay.Value = currentTime;
                         CurrentTimePosition.Text = currentTimeFormatted;
                     }
                 }
@@ -232,7 +232,7 @@ namespace ValroLia.Views
                     video.currentTime;
                     ";
             var currentTimeStr = await playerWebView.EvaluateJavaScriptAsync(commandCurrentTime);
-            var currentTime = (float)0;
+            float currentTime = 0;
 
             try
             {
@@ -262,7 +262,7 @@ namespace ValroLia.Views
                     video.currentTime;
                     ";
             var currentTimeStr = await playerWebView.EvaluateJavaScriptAsync(commandCurrentTime);
-            var currentTime = (float)0;
+            float currentTime = 0;
 
             try
             {
@@ -320,7 +320,7 @@ namespace ValroLia.Views
                 var video = document.querySelector('video');  
                 video.currentTime = " + newValue.ToString(CultureInfo.InvariantCulture) + "; ";
                 playerWebView.Eval(commandSeek);
-                SliderSongPlayDisplay.Value = (double)newValue;
+                SliderSongPlayDisplay.Value = newValue;
             }
 
         }

@@ -161,7 +161,6 @@ namespace ValroLia.Views
                 loadingend.IsVisible = true;
                 loadingend.IsAnimationPlaying = true;
                 ObservableCollection<Sibket> newSibkets = await apiServices.GetAllSibkets(null, "1", false, PAGE, false);
-                int oldsize = sibkets.Count;
                 loadingend.IsVisible = false;
                 loadingend.IsAnimationPlaying = false;
 

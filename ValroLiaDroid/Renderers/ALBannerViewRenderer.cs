@@ -4,12 +4,11 @@ using ValroLia.Droid.Renderers;
 using Android.Content;
 using Com.Applovin.Mediation.Ads;
 using Xamarin.Forms.Platform.Android;
-using AdView = Com.Applovin.Mediation.Ads.MaxAdView;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(ALBannerView),typeof(ALBannerViewRenderer))]
 namespace ValroLia.Droid.Renderers
 {
-    public class ALBannerViewRenderer:ViewRenderer<ALBannerView,AdView>
+    public class ALBannerViewRenderer:ViewRenderer<ALBannerView,MaxAdView>
     {
         Context context;
         public ALBannerViewRenderer(Context _context) : base(_context)
@@ -26,7 +25,7 @@ namespace ValroLia.Droid.Renderers
             // banner.
             if(this.Element is ALBannerView elm && e.OldElement == null)
             {
-                AdView adView = new AdView(elm.AdUnitId, context);
+                MaxAdView adView = new MaxAdView(elm.AdUnitId, context);
 
                 // The height is 50 density-independent units in the screen's pixels, while the
                 // width fills the parent.
